@@ -108,7 +108,7 @@ public class KioskApplicationController : MonoBehaviour
 			}
 
 			var iniContent = webRequest.downloadHandler.text;
-			settings = new JalmeVex.Settings(iniContent);
+			settings = new JalmeVex.Settings(iniContent, false);
 			Debug.Log("Kiosk.ini loaded");
 
 			if (settings.ContainsKey("hide_launcher") && settings.Value<bool>("hide_launcher"))

@@ -267,7 +267,7 @@ namespace JalmeVex
 		/// <summary>
 		/// Runs post-processors on the main thread for up to numItems waiting items. It stops early
 		/// once processingTimeLimit milliseconds have elapsed, if the limit is positive.
-		/// Unprocessed items were already dequeued and are dropped.
+		/// Items not processed in time stay queued for the next call.
 		/// </summary>
 		public void Process(int numItems = 1)
 		{
@@ -275,14 +275,17 @@ namespace JalmeVex
 			List<DataItem> obj = new List<DataItem>();
 			lock (this.processingQueue)
 			{
-				while (numItems-- > 0 && this.processingQueue.Count > 0)
+				for (int i = 0; i < numItems && i < this.processingQueue.Count; i++)
 				{
-					obj.Add(this.processingQueue[0]);
-					this.processingQueue.RemoveAt(0);
+					obj.Add(this.processingQueue[i]);
 				}
 			}
 			foreach (DataItem dataItem in obj)
 			{
+				lock (this.processingQueue)
+				{
+					this.processingQueue.Remove(dataItem);
+				}
 				if (dataItem.status != DataItemStatus.Unloading)
 				{
 					dataItem.Process();

@@ -115,7 +115,8 @@ public class SmartImage : MonoBehaviour
 
    public void SetLayer(SmartImageLayer layer)
    {
-      // Reads layer.LOD before the null check below, so a null layer throws here.
+      if (layer == null)
+         return;
       RemoveLayer(layer.LOD, true);
       layers[layer.LOD] = layer;
       if (layer != null && layer.contentWidth != 0 && layer.contentHeight != 0)

@@ -145,8 +145,7 @@ public class SmartImageLayer
       SmartImageLayer layer = null;
       if (loader != null)
       {
-         // The LOD passed in is ignored here; the layer is always created at LOD 0.
-         layer = new SmartImageLayer(0, 0, 0, 0, 0);
+         layer = new SmartImageLayer(0, 0, LOD, 0, 0);
          loader.Load(path, layer, null, 
           (failedItem) => { UnityEngine.Debug.LogError(failedItem.error); },
           (item) => { var l = item.key as SmartImageLayer;
@@ -204,8 +203,7 @@ public class SmartImageLayer
             {
                for (var col = 0; col < result.cols; col++)
                {
-                  // The prefix is joined here and again in the loader loop below.
-                  var src = Path.Combine(urlPrefix, def.src + (tileNumber++) + "." + def.extension);
+                  var src = def.src + (tileNumber++) + "." + def.extension;
                   tileDefs.Add(new SmartImageTileDefinition() { row = row, col = col, src = src });
                }
             }
