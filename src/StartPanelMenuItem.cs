@@ -21,7 +21,7 @@ public class StartPanelMenuItem : MonoBehaviour
 		int num = 5;
 		// The column count doubles until columns*(columns/3) holds every item. 5 columns give
 		// 5*1=5 slots, and 10 columns give 10*3=30 slots, using integer division.
-		while (num * num / 3 < itemCount)
+		while (num * (num / 3) < itemCount)
 		{
 			num *= 2;
 		}

@@ -117,6 +117,19 @@ namespace JalmeVex
             // Setting the flag first lets the loop end after its current pass; closing the client
             // and stream also unblocks a pending Read on the worker thread.
             stopThread = true;
+            // Packets still queued, such as a SHOW sent right before quitting, go out before the link closes.
+            lock (outbox)
+            {
+                try
+                {
+                    while (connected && outbox.Count > 0)
+                    {
+                        var data = Encoding.ASCII.GetBytes(outbox.Dequeue());
+                        stream.Write(data, 0, data.Length);
+                    }
+                }
+                catch {}
+            }
             if (client != null)
             {
                 client.Close();

@@ -11,7 +11,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// The launcher's side of the link, played by the test on 127.0.0.1:44444.
+/// The launcher's side of the link, played by the test on 127.0.0.1:44444; like the launcher it answers each PING.
 public sealed class FakeLauncher : IDisposable
 {
 	readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 44444);
@@ -29,9 +29,12 @@ public sealed class FakeLauncher : IDisposable
 				var buffer = new byte[1024];
 				int n;
 				while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-					foreach (string packet in Encoding.ASCII.GetString(buffer, 0, n).Split('@').Where(p => p.Length > 0 && !p.Contains(";PING;")))
-						lock (received)
-							received.Add(packet);
+					foreach (string packet in Encoding.ASCII.GetString(buffer, 0, n).Split('@').Where(p => p.Length > 0))
+						if (packet.Contains(";PING;"))
+							Send("PING");
+						else
+							lock (received)
+								received.Add(packet);
 			}
 			catch (Exception) { }
 		}) { IsBackground = true }.Start();
@@ -42,7 +45,8 @@ public sealed class FakeLauncher : IDisposable
 	public void Send(string line)
 	{
 		byte[] data = Encoding.ASCII.GetBytes("launcher;" + line + ";@");
-		stream.Write(data, 0, data.Length);
+		lock (received)
+			stream.Write(data, 0, data.Length);
 	}
 
 	public void Dispose()
