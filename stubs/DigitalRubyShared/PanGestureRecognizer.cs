@@ -1,55 +1,31 @@
 // Stand-in for the touch-gesture plug-in's pan: one finger moved past a threshold.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace DigitalRubyShared
 {
-	public class PanGestureRecognizer : GestureRecognizer
+	public class PanGestureRecognizer : OneFingerGesture
 	{
-		public float ThresholdUnits = 0.2f;
-
-		int fingerId = -1;
-		Vector2 start;
-		// Set when a second finger came down; cleared when every finger is up.
-		bool spoilt;
-
-		internal override void Update(List<Touch> touches)
+		protected override void Spoil()
 		{
-			if (touches.Count == 0)
-				return;
-			if (touches.Count > 1)
+			if (!spoilt && InProgress)
+				SetState(GestureRecognizerState.Failed);
+			spoilt = true;
+		}
+
+		protected override void OnTouch(Touch touch)
+		{
+			if (State == GestureRecognizerState.Possible && PastThreshold(touch))
 			{
-				if (!spoilt && InProgress)
-					SetState(GestureRecognizerState.Failed);
-				spoilt = true;
+				SetFocus(touch.position);
+				SetState(GestureRecognizerState.Began);
 			}
-			else if (!spoilt)
+			else if (InProgress && (touch.position - Focus).magnitude > 0f)
 			{
-				Touch touch = touches[0];
-				if (touch.fingerId != fingerId)
-				{
-					fingerId = touch.fingerId;
-					start = touch.position;
-					ResetState();
-				}
-				if (State == GestureRecognizerState.Possible && (touch.position - start).magnitude > ThresholdUnits * DotsPerInch)
-				{
-					SetFocus(touch.position);
-					SetState(GestureRecognizerState.Began);
-				}
-				else if (InProgress && (touch.position - Focus).magnitude > 0f)
-				{
-					SetFocus(touch.position);
-					SetState(GestureRecognizerState.Executing);
-				}
-				if (InProgress && IsUp(touch))
-					SetState(GestureRecognizerState.Ended);
+				SetFocus(touch.position);
+				SetState(GestureRecognizerState.Executing);
 			}
-			if (AllUp(touches))
-			{
-				spoilt = false;
-				fingerId = -1;
-			}
+			if (InProgress && IsUp(touch))
+				SetState(GestureRecognizerState.Ended);
 		}
 	}
 }
