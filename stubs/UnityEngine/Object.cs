@@ -336,9 +336,10 @@ namespace UnityEngine
 			if (!wasActive && go.activeInHierarchy)
 				Awaken(go);
 			else if (wasActive && !go.activeInHierarchy)
-				foreach (Coroutine c in coroutines)
-					if (All(go).Contains(c.owner.gameObject))
-						c.done = true;
+			{
+				var stopped = new HashSet<GameObject>(All(go));
+				coroutines.ForEach(c => c.done |= stopped.Contains(c.owner.gameObject));
+			}
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
