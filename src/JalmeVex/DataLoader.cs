@@ -173,19 +173,22 @@ namespace JalmeVex
 		/// </summary>
 		public void Unload(object key)
 		{
-			foreach (DataItem dataItem in this.loading)
+			lock (this.loading)
 			{
-				if (dataItem.key == key)
+				foreach (DataItem dataItem in this.loading)
 				{
-					object obj = dataItem;
-					Monitor.Enter(obj);
-					try
+					if (dataItem.key == key)
 					{
-						dataItem.status = DataItemStatus.Unloading;
-					}
-					finally
-					{
-						Monitor.Exit(obj);
+						object obj = dataItem;
+						Monitor.Enter(obj);
+						try
+						{
+							dataItem.status = DataItemStatus.Unloading;
+						}
+						finally
+						{
+							Monitor.Exit(obj);
+						}
 					}
 				}
 			}
@@ -224,6 +227,7 @@ namespace JalmeVex
 					if (this.processingQueue[j].key == key)
 					{
 						this.processingQueue[j].status = DataItemStatus.Unloading;
+						this.queuedItems--;
 						this.processingQueue.RemoveAt(j);
 						j--;
 					}

@@ -223,11 +223,11 @@ public class SmartImageLayer
          {
             loadCounter++;
             tile.src = Path.Combine(urlPrefix, tile.src);
-            loader.Load(tile.src, tile, null,
+            loader.Load(tile.src, result.Tile(tile.row, tile.col), null,
              failedItem => { UnityEngine.Debug.LogError(failedItem.error); },
               (item) => {
-                 var t = item.key as SmartImageTileDefinition;
-                 result.Tile(t.row, t.col).SetTexture(TextureFromData(item.data as byte[]));
+                 var t = item.key as SmartImageTile;
+                 t.SetTexture(TextureFromData(item.data as byte[]));
                  // The counter is incremented per tile before any callback can finish only if the
                  // loader calls back asynchronously.
                  if (--loadCounter == 0)

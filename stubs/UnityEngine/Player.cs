@@ -154,6 +154,7 @@ namespace UnityEngine
 					break;
 				case "click":
 					Input.mouseDown = true;
+					Frame();
 					Frame(null, () => Click(a[1], a.Length > 3 ? new Vector2(f(2), f(3)) : (Vector2?)null));
 					break;
 				case "wait":

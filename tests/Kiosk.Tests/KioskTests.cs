@@ -154,8 +154,19 @@ public class KioskTests : SceneTest
 	}
 
 	[Fact]
-	public void K7_HomeQuitsWhenNotInMemory()
+	public void K7_HomeHidesOrQuitsWhenNotInMemory()
 	{
+		KioskIni("idle=5");
+		Ready();
+		Do("click " + K + "Home");
+		Assert.True(Got("SHOW"));
+		Assert.True(KioskApplicationController.minimized);
+		int sent = L.Received.Length;
+		Player.frameDelta = 0.25f;
+		Assert.False(RunUntil(() => !On(SP) || L.Received.Length > sent, 8, true));
+		Player.Stop();
+		L.Dispose();
+		Player.frameDelta = 1f / 60;
 		KioskIni("inmemory=0");
 		Ready();
 		RunUntil(() => false, 0.5f, true);

@@ -111,9 +111,15 @@ public class LibraryTests : IDisposable
 			Assert.True(Wait(() => l.processingQueue.Count == 1));
 			l.Unload("k");
 			Assert.Empty(l.processingQueue);
+			Assert.Equal(1f, l.progress);
 			l.Process();
 			Assert.False(ran);
 			Assert.Equal(DataItemStatus.Unloading, u.status);
+			for (int i = 0; i < 5000; i++)
+				l.Load("a.txt", i);
+			for (int n = 0; n < 1000000 && l.progress < 1; n++)
+				l.Unload("k");
+			Assert.Equal(1f, l.progress);
 		}
 		finally { l.Stop(); }
 	}
@@ -201,9 +207,14 @@ public class LibraryTests : IDisposable
 	public void SmartImageFromXmlFitsZoomsPansAndSwitchesLod()
 	{
 		var l = new DataLoader();
-		var im = Image(l);
+		var im = Image(new DataLoader());
 		try
 		{
+			im.loader.Stop();
+			im.FromXml(Path.Combine(S, "image.xml"), new[] { 0, 1 });
+			im.Clear();
+			Assert.Equal(1f, im.loader.progress);
+			im.loader = l;
 			im.FromXml(Path.Combine(S, "image.xml"), new[] { 0, 1 });
 			Assert.True(Wait(() => { l.Process(10); Player.Step(0.02f); return im.GetLayer(0).status == SmartImageLayerStatus.Loaded && im.GetLayer(1).status == SmartImageLayerStatus.Loaded; }));
 			Assert.Equal("0 60 1920 960", R(im.ScreenRect()));
