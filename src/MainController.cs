@@ -147,7 +147,7 @@ public class MainController : MonoBehaviour, KioskApplication
 				// Load map with images (Panorama class is described separately)
 				Panorama pano = new Panorama();
 				yield return pano.Load(dir + panoPaths[i]);
-				string panoDir = dir + panoPaths[i].Substring(0, panoPaths[i].LastIndexOf('/')) + "/";
+				string panoDir = dir + panoPaths[i].Substring(0, panoPaths[i].LastIndexOf('/') + 1);
 				yield return pano.LoadImages(panoDir);
 				for (int j = 0; j < pano.treasures.Length; j++)
 				{
@@ -174,6 +174,11 @@ public class MainController : MonoBehaviour, KioskApplication
 	*/
 	public void Reset()
 	{
+		// BootLoader resets when it has loaded every panorama
+		if (Freezer.Frozen("Load"))
+		{
+			return;
+		}
 		// Hide the start panel which may be displayed if this method is called by Kiosk Controller
 		startPanel.SetActive(false);
 		HidePanorama();

@@ -76,6 +76,7 @@ public class Panorama
 				Texture2D texture = DownloadHandlerTexture.GetContent(webRequest);
 				imageTexture = new Texture2D(texture.width, texture.height, texture.format, mipmaps);
 				imageTexture.LoadImage(webRequest.downloadHandler.data);
+				UnityEngine.Object.Destroy(texture);
 				imageTexture.wrapMode = TextureWrapMode.Clamp;
 				imageTexture.filterMode = FilterMode.Bilinear;
 			}

@@ -33,6 +33,7 @@ public class PanoramaController : MonoBehaviour {
 	GameObject _sphereObject = null;
 	List<int> _visitedTreasures = new List<int>();
 	bool _arrowHintRunning = false;
+	Coroutine _arrowHintCoroutine = null;
 	bool _nextTreasureAfterInfoPanel = true;
 
 
@@ -176,7 +177,11 @@ public class PanoramaController : MonoBehaviour {
 		panoramaPanelHint.SetLibrary(_panorama.treasures[treasureId].strings);
 		panoramaPanelCounter.gameObject.SetActive(true);
 		panoramaPanelCounter.text = (_visitedTreasures.Count - 1) + "/" + _panorama.treasures.Length;
-		StartCoroutine(ShowHint());
+		if (_arrowHintCoroutine != null)
+		{
+			StopCoroutine(_arrowHintCoroutine);
+		}
+		_arrowHintCoroutine = StartCoroutine(ShowHint());
 	}
 
 	// Nice and flashy `treasure` appearance, the surrounding panorama dims within 3 seconds. 
@@ -308,7 +313,7 @@ public class PanoramaController : MonoBehaviour {
 			{
 				if (_treasureObjects[hitId].GetComponent<MeshCollider>().Raycast(ray, out RaycastHit hit, mainCamera.farClipPlane))
 				{
-					if (_panorama.treasures[hitId].patchTexture.GetPixel(
+					if (_panorama.treasures[hitId].patchTexture != null && _panorama.treasures[hitId].patchTexture.GetPixel(
 						(int)(hit.textureCoord.x * (_panorama.treasures[hitId].patchTexture.width - 1)),
 						(int)(hit.textureCoord.y * (_panorama.treasures[hitId].patchTexture.height - 1))
 						).a > 0.1f)

@@ -9,7 +9,8 @@ public class Treasure
 {
 	/// <summary>
 	/// Coroutine that loads the patch, the outline and the optional image in sequence. Each request
-	/// is disposed before the next starts.
+	/// is disposed before the next starts. Without a patch there is nothing to outline or find, so
+	/// it stops there.
 	/// </summary>
 	public IEnumerator LoadImages(string dir)
 	{
@@ -24,12 +25,14 @@ public class Treasure
 				Texture2D content = ((DownloadHandlerTexture)webRequest.downloadHandler).texture;
 				this.patchTexture = new Texture2D(content.width, content.height, content.format, true);
 				this.patchTexture.LoadImage(webRequest.downloadHandler.data);
+				UnityEngine.Object.Destroy(content);
 				this.patchTexture.wrapMode = TextureWrapMode.Clamp;
 				this.patchTexture.filterMode = FilterMode.Bilinear;
 			}
 			else
 			{
 				Debug.Log("Load error " + dir + this.patchPath + ":" + webRequest.error);
+				yield break;
 			}
 		}
 		finally
@@ -96,7 +99,8 @@ public class Treasure
 
 	/// <summary>
 	/// Generates a white glow around the opaque pixels of the patch on a grid at most 64 pixels on
-	/// its long side. The border is sized so it spans a fixed angle of 0.008 radians on the sphere.
+	/// its long side. The border is sized so it spans a fixed angle of 0.008 radians on the sphere,
+	/// and is at least one pixel wide.
 	/// </summary>
 	private void CreateOutlineTexture()
 	{
@@ -114,10 +118,10 @@ public class Treasure
 		// π.
 		float num5 = num4 / 2f / 3.1415927f;
 		float num6 = num4 / 3.1415927f;
-		int num7 = (int)(num5 * (float)num2 / this.uvSize.x);
-		int num8 = (int)(num6 * (float)num3 / this.uvSize.y);
+		int num7 = Mathf.Max(1, (int)(num5 * (float)num2 / this.uvSize.x));
+		int num8 = Mathf.Max(1, (int)(num6 * (float)num3 / this.uvSize.y));
 		// Normalizes squared distance so alpha falls from 1 at the shape edge to 0 at the border
-		// radius. If both border sizes round to 0, this divides by zero.
+		// radius.
 		float num9 = 1f / (float)(num7 * num7 + num8 * num8);
 		this.uvSizeOutline = this.uvSize + 2f * new Vector2(num5, num6);
 		this.outlineTexture = new Texture2D(num2 + 2 * num7, num3 + 2 * num8, this.patchTexture.format, true);

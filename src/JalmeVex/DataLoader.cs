@@ -295,7 +295,7 @@ namespace JalmeVex
 					dataItem.Process();
 				}
 				// Counted as loaded even when skipped or when processing failed.
-				this.loadedItems++;
+				Interlocked.Increment(ref this.loadedItems);
 				if (this.processingTimeLimit > 0f && (float)this.stopwatch.ElapsedMilliseconds > this.processingTimeLimit)
 				{
 					break;
@@ -355,7 +355,7 @@ namespace JalmeVex
 			}
 			else
 			{
-				this.loadedItems++;
+				Interlocked.Increment(ref this.loadedItems);
 			}
 			item.TriggerOnLoad();
 		}

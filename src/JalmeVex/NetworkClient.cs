@@ -81,6 +81,7 @@ namespace JalmeVex
             // Try to connect to the server.
             try
             {
+                client?.Close();
                 client = new TcpClient(host, port);        //try to connect
                 stream = client.GetStream();        // get stream for communication with the client
             }
@@ -145,10 +146,10 @@ namespace JalmeVex
             // every event handler is invoked off the Unity main thread.
             ThreadStart thread_start_event_handler = delegate
             {
-                // A single Read takes at most 256 bytes, so a message longer than that, or one cut
-                // at the buffer edge, arrives split across two reads and is parsed as two separate
-                // packets.
+                // A single Read takes at most 256 bytes, so a packet cut at the buffer edge is kept
+                // in pending until the read that brings its '@'.
                 byte[] buffer = new byte[256];
+                string pending = "";
 
                 while (!stopThread)
                 {
@@ -159,6 +160,7 @@ namespace JalmeVex
                         // Retries once per second until the host is up; a DisconnectEvent fires
                         // only on the change from connected to unconnected, not on every failed
                         // attempt.
+                        pending = "";
                         if (Connect() == false)
                         {
                             if (connected)
@@ -181,12 +183,13 @@ namespace JalmeVex
                                     // Read blocks until the host sends something, so outbox
                                     // sending in this pass waits for incoming data.
                                     var bytes_read = stream.Read(buffer, 0, buffer.Length);
-                                    // Packets are terminated by '@'; the empty piece after the
-                                    // final '@' is skipped by the length check below.
-                                    var packets = Encoding.ASCII.GetString(buffer, 0, bytes_read).Split('@');
+                                    // Packets are terminated by '@'; the piece after the final
+                                    // '@' is unfinished and waits in pending for the next read.
+                                    var packets = (pending + Encoding.ASCII.GetString(buffer, 0, bytes_read)).Split('@');
+                                    pending = packets[packets.Length - 1];
 
                                     // loop through all messages
-                                    for (int i = 0; i < packets.Length; i++)
+                                    for (int i = 0; i < packets.Length - 1; i++)
                                     {
                                         if (packets[i].Length > 0)
                                         {

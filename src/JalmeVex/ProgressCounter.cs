@@ -69,9 +69,7 @@ public class ProgressCounter
          }
          else if (goal == 0)
          {
-            // A zero goal also resets the units so later divisions by the goal are never reached
-            // from this path; Set(int) afterwards still divides by zero, giving infinity or NaN in
-            // value.
+            // A zero goal also resets the units; Set(int) afterwards keeps the value at 0.
             _goal = 0; _value = 0; _units = 0;
          }
          OnChange();
@@ -85,7 +83,7 @@ public class ProgressCounter
        {
          _units = units;
          // Progress is not clamped: 150 units on a goal of 100 gives a value of 1.5.
-         _value = 1.0 * _units / _goal;
+         _value = _goal > 0 ? 1.0 * _units / _goal : 0;
          OnChange();
        }
 

@@ -87,10 +87,11 @@ public class SmartImage : MonoBehaviour
    void Update ()
    {
       // Track image aspect ratio based on layers as they come in
-      if (aspect == 0 && layers[0] != null && layers[0].contentWidth != 0 && layers[0].contentHeight != 0)
+      foreach (var layer in layers)
       {
          // Covers layers whose size became known only after an asynchronous load finished.
-         UpdateLayer(layers[0]);
+         if (layer != null && layer.contentWidth != 0 && layer.contentHeight != 0 && layer.gameObject.transform.parent != transform)
+            UpdateLayer(layer);
       }
 
       UpdateLOD();
@@ -247,8 +248,8 @@ public class SmartImage : MonoBehaviour
    {
       // Screen deltas are converted by differencing two projected points, so pan distance stays
       // tied to pixels at any depth.
-      this.transform.Translate(camera.ScreenToWorldPoint(new Vector3(delta.x, delta.y, this.transform.position.z)) 
-         - camera.ScreenToWorldPoint(new Vector3(0, 0, this.transform.position.z)));
+      this.transform.Translate(camera.ScreenToWorldPoint(new Vector3(delta.x, delta.y, this.transform.position.z - camera.transform.position.z)) 
+         - camera.ScreenToWorldPoint(new Vector3(0, 0, this.transform.position.z - camera.transform.position.z)));
       if (fixPosition)
          FixPositionLocally();
    }

@@ -27,9 +27,9 @@ namespace JalmeVex
          SmartImageDefinition result;
          using (var file = new StreamReader(xmlPath))
          {
-            // The explicit root name must match the image element, since deserializing fails on
-            // any other root.
-            var s = new XmlSerializer(typeof(SmartImageDefinition), new XmlRootAttribute("image"));
+            // The root name comes from the class's XmlRoot, so the runtime reuses one serializer
+            // for every file; one made with an explicit root is generated anew each time.
+            var s = new XmlSerializer(typeof(SmartImageDefinition));
             result = (SmartImageDefinition)s.Deserialize(file);
          }
          return result;

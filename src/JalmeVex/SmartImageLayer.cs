@@ -287,7 +287,7 @@ public class SmartImageLayer
       SmartImageLayerDefinition def = null;
       using (var file = new StreamReader(xmlPath))
       {
-         var s = new XmlSerializer(typeof(SmartImageLayerDefinition), new XmlRootAttribute("layer"));
+         var s = new XmlSerializer(typeof(SmartImageLayerDefinition));
          def = (SmartImageLayerDefinition)s.Deserialize(file);
       }
       if (def != null)

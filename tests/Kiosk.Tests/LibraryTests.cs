@@ -36,9 +36,9 @@ public class LibraryTests : IDisposable
 
 	static SmartImage Image(DataLoader l)
 	{
-		new GameObject("cam").AddComponent<Camera>();
+		new GameObject("cam").AddComponent<Camera>().transform.position = new Vector3(0, 0, -5);
 		var go = new GameObject("img");
-		go.transform.position = new Vector3(0, 0, 10);
+		go.transform.position = new Vector3(0, 0, 5);
 		var im = go.AddComponent<SmartImage>();
 		im.loader = l;
 		return im;
@@ -170,6 +170,13 @@ public class LibraryTests : IDisposable
 			Assert.StartsWith("me;PING;@", got);
 			Assert.True(Wait(() => { lock (msgs) return msgs.Count == 2; }));
 			Assert.Equal(new[] { "SHOW=1", "HIDE=" }, msgs);
+			foreach (string part in new[] { "srv;LANG", "UAGE;de;@" })
+			{
+				st.Write(Encoding.ASCII.GetBytes(part), 0, part.Length);
+				Thread.Sleep(300);
+			}
+			Assert.True(Wait(() => { lock (msgs) return msgs.Count == 3; }));
+			Assert.Equal(new[] { "SHOW=1", "HIDE=", "LANGUAGE=de" }, msgs);
 			sock.Close();
 			Assert.True(Wait(srv.Pending));
 			Assert.True(Wait(() => dis == 1 && con == 2 && c.connected));
@@ -223,10 +230,16 @@ public class LibraryTests : IDisposable
 			Player.Step(0.02f);
 			Assert.Equal("-1800 -750 4800 2400", R(im.ScreenRect()));
 			Assert.True(im.GetLayer(1).gameObject.activeSelf);
+			im.Pan(new Vector3(100, 100));
+			Assert.Equal("-1700 -650 4800 2400", R(im.ScreenRect()));
 			im.Pan(new Vector3(-9000, 9000));
 			Assert.Equal("-2880 0 4800 2400", R(im.ScreenRect()));
 			im.ZoomBy(10);
 			Assert.Equal(4f, im.scale.x);
+			int assemblies = AppDomain.CurrentDomain.GetAssemblies().Length;
+			for (int i = 0; i < 3; i++)
+				SmartImageDefinition.FromXml(Path.Combine(S, "image.xml"));
+			Assert.Equal(assemblies, AppDomain.CurrentDomain.GetAssemblies().Length);
 		}
 		finally { l.Stop(); }
 	}
@@ -261,8 +274,11 @@ public class LibraryTests : IDisposable
 		var l = new DataLoader();
 		try
 		{
+			var im = Image(null);
+			im.FromFile(Path.Combine(S, "0", "overview.png"));
 			var layer = SmartImageLayer.FromFile(Path.Combine(S, "0", "overview.png"), 2, l);
-			Assert.True(Wait(() => { l.Process(); return layer.status == SmartImageLayerStatus.Loaded; }));
+			im.SetLayer(layer);
+			Assert.True(Wait(() => { l.Process(); Player.Step(0.02f); return layer.gameObject.transform.parent == im.transform; }));
 			Assert.Equal(2, layer.LOD);
 			Assert.Equal(256, layer.contentWidth);
 		}

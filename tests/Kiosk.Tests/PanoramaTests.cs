@@ -100,6 +100,12 @@ public class PanoramaTests : SceneTest
 		Look(uvs[s] + new Vector2(.5f, 0));
 		Do("wait .2");
 		Assert.False(arrow.activeSelf);
+		Look(uvs[s]);
+		Do("wait .2");
+		Find("Scene/Canvas/App").GetComponent<MainController>().StartIdle();
+		Look(uvs[s]);
+		Do("wait 1");
+		Assert.False(arrow.activeSelf);
 	}
 
 	[Fact]
@@ -237,7 +243,11 @@ public class PanoramaTests : SceneTest
 		File.WriteAllBytes(Path.Combine(d, "p.png"), Png(16, 16, (x, y) => x >= 4 && x < 12 && y >= 4 && y < 12));
 		var t = new Treasure { patchPath = "p.png", outlinePath = "none.png", uvSize = new Vector2(.02f, .04f) };
 		Run(t.LoadImages("file://" + d + "/"));
+		var g = new Treasure { patchPath = "p.png", outlinePath = "none.png", uvSize = new Vector2(.4f, .2f) };
+		Run(g.LoadImages("file://" + d + "/"));
 		Directory.Delete(d, true);
+		Assert.Equal((66, 66), (g.outlineTexture.width, g.outlineTexture.height));
+		Assert.Contains(Enumerable.Range(0, 66), x => g.outlineTexture.GetPixel(x, 33).a > 0);
 		var o = t.outlineTexture;
 		Assert.Equal((72, 72), (o.width, o.height)); // 64 grid + ring 4 each side
 		Assert.Equal(.02f + .008f / Mathf.PI, t.uvSizeOutline.x, 1e-5);
@@ -252,6 +262,16 @@ public class PanoramaTests : SceneTest
 		Run(f.LoadImages("file://" + Application.streamingAssetsPath + "/harbour/"));
 		Assert.Equal("anchor_outline", f.outlineTexture.name);
 		Assert.Equal(.05f * 40 / 32, f.uvSizeOutline.x, 1e-5);
+	}
+
+	[Fact]
+	public void MissingPatchFileStillBootsAndTapsPassOverIt()
+	{
+		KioskIni();
+		File.Delete(Path.Combine(Application.streamingAssetsPath, "harbour", "anchor.png"));
+		Open(0);
+		Look(uvs[0]);
+		Assert.DoesNotContain("Exception", Log(() => Do("tap 960 540")));
 	}
 
 	[Fact]
