@@ -15,42 +15,42 @@ public class PanoramaUtils
 		Mesh mesh = new Mesh();
 		// Grid density grows with the square root of the angular size. For a full 2π longitude
 		// span this gives 180 columns, and for a π latitude span 90 rows. Very small patches can
-		// drop below 2, which makes the divisions below by num-1 or num2-1 invalid.
-		int num = (int)(180f * Mathf.Sqrt(0.5f * patchSphericalSize.x / 3.1415927f));
-		int num2 = (int)(90f * Mathf.Sqrt(patchSphericalSize.y / 3.1415927f));
-		Vector3[] array = new Vector3[num * num2];
-		Vector3[] array2 = new Vector3[num * num2];
-		Vector2[] array3 = new Vector2[num * num2];
-		int[] array4 = new int[6 * (num - 1) * (num2 - 1)];
-		int num3 = 0;
-		for (int i = 0; i < num; i++)
+		// drop below 2, which makes the divisions below by columns-1 or rows-1 invalid.
+		int columns = (int)(180f * Mathf.Sqrt(0.5f * patchSphericalSize.x / Mathf.PI));
+		int rows = (int)(90f * Mathf.Sqrt(patchSphericalSize.y / Mathf.PI));
+		Vector3[] vertices = new Vector3[columns * rows];
+		Vector3[] normals = new Vector3[columns * rows];
+		Vector2[] uv = new Vector2[columns * rows];
+		int[] triangles = new int[6 * (columns - 1) * (rows - 1)];
+		int triangleIndex = 0;
+		for (int i = 0; i < columns; i++)
 		{
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < rows; j++)
 			{
-				int num4 = i + j * num;
-				float num5 = (float)i / (float)(num - 1);
-				float num6 = (float)j / (float)(num2 - 1);
-				Vector3 vector = PanoramaUtils.SphericalToAffine(new Vector3(patchSphericalPos.x + (num5 - 0.5f) * patchSphericalSize.x, patchSphericalPos.y + (num6 - 0.5f) * patchSphericalSize.y, 1f));
-				array[num4] = spherePos + sphereRadius * vector;
+				int vertexIndex = i + j * columns;
+				float u = (float)i / (columns - 1);
+				float v = (float)j / (rows - 1);
+				Vector3 direction = SphericalToAffine(new Vector3(patchSphericalPos.x + (u - 0.5f) * patchSphericalSize.x, patchSphericalPos.y + (v - 0.5f) * patchSphericalSize.y, 1f));
+				vertices[vertexIndex] = spherePos + sphereRadius * direction;
 				// Normals point toward the sphere centre so the patch is lit and seen from inside.
-				array2[num4] = -vector;
-				array3[num4] = new Vector2(num5, num6);
-				if (i < num - 1 && j < num2 - 1)
+				normals[vertexIndex] = -direction;
+				uv[vertexIndex] = new Vector2(u, v);
+				if (i < columns - 1 && j < rows - 1)
 				{
 					// Two triangles per grid cell, wound so their front faces point inward.
-					array4[num3++] = i + j * num;
-					array4[num3++] = i + 1 + (j + 1) * num;
-					array4[num3++] = i + 1 + j * num;
-					array4[num3++] = i + j * num;
-					array4[num3++] = i + (j + 1) * num;
-					array4[num3++] = i + 1 + (j + 1) * num;
+					triangles[triangleIndex++] = i + j * columns;
+					triangles[triangleIndex++] = i + 1 + (j + 1) * columns;
+					triangles[triangleIndex++] = i + 1 + j * columns;
+					triangles[triangleIndex++] = i + j * columns;
+					triangles[triangleIndex++] = i + (j + 1) * columns;
+					triangles[triangleIndex++] = i + 1 + (j + 1) * columns;
 				}
 			}
 		}
-		mesh.vertices = array;
-		mesh.triangles = array4;
-		mesh.normals = array2;
-		mesh.uv = array3;
+		mesh.vertices = vertices;
+		mesh.triangles = triangles;
+		mesh.normals = normals;
+		mesh.uv = uv;
 		meshFilter.mesh = mesh;
 		gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
 		return gameObject;
