@@ -14,8 +14,7 @@ public class Treasure
 	/// </summary>
 	public IEnumerator LoadImages(string dir)
 	{
-		UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(dir + this.patchPath);
-		try
+		using (UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(dir + this.patchPath))
 		{
 			yield return webRequest.SendWebRequest();
 			if (!webRequest.isNetworkError && !webRequest.isHttpError)
@@ -35,15 +34,7 @@ public class Treasure
 				yield break;
 			}
 		}
-		finally
-		{
-			if (webRequest != null)
-			{
-				((IDisposable)webRequest).Dispose();
-			}
-		}
-		webRequest = UnityWebRequestTexture.GetTexture(dir + this.outlinePath);
-		try
+		using (UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(dir + this.outlinePath))
 		{
 			yield return webRequest.SendWebRequest();
 			if (!webRequest.isNetworkError && !webRequest.isHttpError)
@@ -54,7 +45,7 @@ public class Treasure
 				// The outline's UV size scales with its pixel size relative to the patch, so an
 				// outline image with a wider border covers a correspondingly larger area. This
 				// reads patchTexture, so the patch must load first.
-				this.uvSizeOutline = new Vector2(this.uvSize.x * (float)this.outlineTexture.width / (float)this.patchTexture.width, this.uvSize.y * (float)this.outlineTexture.height / (float)this.patchTexture.height);
+				this.uvSizeOutline = new Vector2(this.uvSize.x * this.outlineTexture.width / this.patchTexture.width, this.uvSize.y * this.outlineTexture.height / this.patchTexture.height);
 			}
 			else
 			{
@@ -63,18 +54,10 @@ public class Treasure
 				this.CreateOutlineTexture();
 			}
 		}
-		finally
-		{
-			if (webRequest != null)
-			{
-				((IDisposable)webRequest).Dispose();
-			}
-		}
 		this.imageTexture = null;
 		if (this.imagePath.Length > 0)
 		{
-			webRequest = UnityWebRequestTexture.GetTexture(dir + this.imagePath);
-			try
+			using (UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture(dir + this.imagePath))
 			{
 				yield return webRequest.SendWebRequest();
 				if (!webRequest.isNetworkError && !webRequest.isHttpError)
@@ -86,15 +69,7 @@ public class Treasure
 					Debug.Log("Load error " + dir + this.imagePath + ":" + webRequest.error);
 				}
 			}
-			finally
-			{
-				if (webRequest != null)
-				{
-					((IDisposable)webRequest).Dispose();
-				}
-			}
 		}
-		yield break;
 	}
 
 	/// <summary>
@@ -104,67 +79,67 @@ public class Treasure
 	/// </summary>
 	private void CreateOutlineTexture()
 	{
-		float num = (float)this.patchTexture.width / (float)this.patchTexture.height;
-		int num2 = 64;
+		float aspect = (float)this.patchTexture.width / this.patchTexture.height;
+		int gridWidth = 64;
 		// Keeps the patch aspect. A 2:1 patch gives 64x32, and a 1:2 patch gives 32x64.
-		int num3 = (int)((float)num2 / num);
-		if (num < 1f)
+		int gridHeight = (int)(gridWidth / aspect);
+		if (aspect < 1f)
 		{
-			num3 = num2;
-			num2 = (int)(num * (float)num3);
+			gridHeight = gridWidth;
+			gridWidth = (int)(aspect * gridHeight);
 		}
-		float num4 = 0.00800000038f;
+		float borderAngle = 0.008f;
 		// Angular border converted to UV units on each axis: longitude spans 2π and latitude spans
 		// π.
-		float num5 = num4 / 2f / 3.1415927f;
-		float num6 = num4 / 3.1415927f;
-		int num7 = Mathf.Max(1, (int)(num5 * (float)num2 / this.uvSize.x));
-		int num8 = Mathf.Max(1, (int)(num6 * (float)num3 / this.uvSize.y));
+		float borderU = borderAngle / 2f / Mathf.PI;
+		float borderV = borderAngle / Mathf.PI;
+		int borderX = Mathf.Max(1, (int)(borderU * gridWidth / this.uvSize.x));
+		int borderY = Mathf.Max(1, (int)(borderV * gridHeight / this.uvSize.y));
 		// Normalizes squared distance so alpha falls from 1 at the shape edge to 0 at the border
 		// radius.
-		float num9 = 1f / (float)(num7 * num7 + num8 * num8);
-		this.uvSizeOutline = this.uvSize + 2f * new Vector2(num5, num6);
-		this.outlineTexture = new Texture2D(num2 + 2 * num7, num3 + 2 * num8, this.patchTexture.format, true);
+		float falloff = 1f / (borderX * borderX + borderY * borderY);
+		this.uvSizeOutline = this.uvSize + 2f * new Vector2(borderU, borderV);
+		this.outlineTexture = new Texture2D(gridWidth + 2 * borderX, gridHeight + 2 * borderY, this.patchTexture.format, true);
 		for (int i = 0; i < this.outlineTexture.width; i++)
 		{
 			for (int j = 0; j < this.outlineTexture.height; j++)
 			{
-				bool flag = true;
-				if (i >= num7 && i < num2 + num7 && j >= num8 && j < num3 + num8)
+				bool outside = true;
+				if (i >= borderX && i < gridWidth + borderX && j >= borderY && j < gridHeight + borderY)
 				{
-					float u = (float)(i - num7) / (float)num2;
-					float v = (float)(j - num8) / (float)num3;
+					float u = (float)(i - borderX) / gridWidth;
+					float v = (float)(j - borderY) / gridHeight;
 					if (this.patchTexture.GetPixelBilinear(u, v).a > 0f)
 					{
-						flag = false;
+						outside = false;
 						// Pixels inside the shape are transparent, so only the surrounding ring
 						// glows.
 						this.outlineTexture.SetPixel(i, j, new Color(1f, 1f, 1f, 0f));
 					}
 				}
-				if (flag)
+				if (outside)
 				{
-					float num10 = float.MaxValue;
+					float nearest = float.MaxValue;
 					// Brute-force search within an elliptical neighbourhood for the nearest opaque
 					// patch pixel.
-					for (int k = -num7; k <= num7; k++)
+					for (int k = -borderX; k <= borderX; k++)
 					{
-						for (int l = -num8; l <= num8; l++)
+						for (int l = -borderY; l <= borderY; l++)
 						{
-							if (i + k >= num7 && i + k < num2 + num7 && j + l >= num8 && j + l < num3 + num8 && k * k + l * l <= num7 * num7 + num8 * num8)
+							if (i + k >= borderX && i + k < gridWidth + borderX && j + l >= borderY && j + l < gridHeight + borderY && k * k + l * l <= borderX * borderX + borderY * borderY)
 							{
-								float u2 = (float)(i + k - num7) / (float)num2;
-								float v2 = (float)(j + l - num8) / (float)num3;
+								float u2 = (float)(i + k - borderX) / gridWidth;
+								float v2 = (float)(j + l - borderY) / gridHeight;
 								if (this.patchTexture.GetPixelBilinear(u2, v2).a > 0f)
 								{
-									num10 = Mathf.Min(num10, (float)(k * k + l * l));
+									nearest = Mathf.Min(nearest, k * k + l * l);
 								}
 							}
 						}
 					}
-					if (num10 < float.MaxValue)
+					if (nearest < float.MaxValue)
 					{
-						this.outlineTexture.SetPixel(i, j, new Color(1f, 1f, 1f, 1f - num9 * num10));
+						this.outlineTexture.SetPixel(i, j, new Color(1f, 1f, 1f, 1f - falloff * nearest));
 					}
 					else
 					{
