@@ -23,21 +23,18 @@ namespace JalmeVex
 				{
 					while (!streamReader.EndOfStream)
 					{
-						string text2 = streamReader.ReadLine().Trim();
-						if (text2.Length > 0 && text2[0] != '[' && text2[0] != '#')
+						string line = streamReader.ReadLine().Trim();
+						if (line.Length > 0 && line[0] != '[' && line[0] != '#')
 						{
-							int num;
+							int separator;
 							// The index must be greater than 0, so lines starting with '=' or
 							// without '=' are ignored. The value may itself contain '='.
-							if ((num = text2.IndexOf("=")) > 0)
+							if ((separator = line.IndexOf("=")) > 0)
 							{
-								string text3 = text2.Substring(0, num).Trim();
+								string key = line.Substring(0, separator).Trim();
 								// Surrounding double quotes are stripped from the value.
-								string text4 = text2.Substring(num + 1).Trim().Trim(new char[]
-								{
-									'"'
-								});
-								dictionary[text3] = text4;
+								string value = line.Substring(separator + 1).Trim().Trim('"');
+								dictionary[key] = value;
 							}
 						}
 					}
@@ -56,18 +53,15 @@ namespace JalmeVex
 				"\n"
 			}, StringSplitOptions.RemoveEmptyEntries))
 			{
-				string text2 = text.Trim();
-				if (text2.Length > 0 && text2[0] != '[' && text2[0] != '#')
+				string line = text.Trim();
+				if (line.Length > 0 && line[0] != '[' && line[0] != '#')
 				{
-					int num;
-					if ((num = text2.IndexOf("=")) > 0)
+					int separator;
+					if ((separator = line.IndexOf("=")) > 0)
 					{
-						string text3 = text2.Substring(0, num).Trim();
-						string text4 = text2.Substring(num + 1).Trim().Trim(new char[]
-						{
-							'"'
-						});
-						dictionary[text3] = text4;
+						string key = line.Substring(0, separator).Trim();
+						string value = line.Substring(separator + 1).Trim().Trim('"');
+						dictionary[key] = value;
 					}
 				}
 			}
@@ -113,7 +107,7 @@ namespace JalmeVex
 			if (typeof(T) == typeof(bool))
 			{
 				// Any value other than "0" is true, including a missing key.
-				return (T)((object)Convert.ChangeType(value != "0", typeof(T)));
+				return (T)Convert.ChangeType(value != "0", typeof(T));
 			}
 			if (typeof(Array).IsAssignableFrom(typeof(T)))
 			{
@@ -121,26 +115,20 @@ namespace JalmeVex
 				// value[0] is out of range.
 				if (value[0] == '[' && value[value.Length - 1] == ']')
 				{
-					string[] array = value.Substring(1, value.Length - 2).Split(new char[]
-					{
-						','
-					});
+					string[] items = value.Substring(1, value.Length - 2).Split(',');
 					Type elementType = typeof(T).GetElementType();
-					Array array2 = Array.CreateInstance(elementType, array.Length);
-					for (int i = 0; i < array.Length; i++)
+					Array values = Array.CreateInstance(elementType, items.Length);
+					for (int i = 0; i < items.Length; i++)
 					{
-						array[i] = array[i].Trim().Trim(new char[]
-						{
-							'"'
-						});
-						array2.SetValue(Convert.ChangeType(array[i], elementType, CultureInfo.InvariantCulture), i);
+						items[i] = items[i].Trim().Trim('"');
+						values.SetValue(Convert.ChangeType(items[i], elementType, CultureInfo.InvariantCulture), i);
 					}
-					return (T)((object)Convert.ChangeType(array2, typeof(T), CultureInfo.InvariantCulture));
+					return (T)Convert.ChangeType(values, typeof(T), CultureInfo.InvariantCulture);
 				}
 				// A non-bracketed value gives null for arrays.
-				return (T)((object)Convert.ChangeType(null, typeof(T)));
+				return (T)Convert.ChangeType(null, typeof(T));
 			}
-			return (T)((object)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture));
+			return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
 		}
 
 		private Dictionary<string, string> _values = new Dictionary<string, string>();
@@ -162,16 +150,16 @@ namespace JalmeVex
 		/// </summary>
 		public static float ChainLerpFloat(float t, float[] chain)
 		{
-			int num = Mathf.FloorToInt(t);
-			int num2 = Mathf.CeilToInt(t);
-			if (t >= 0f && t <= (float)(chain.Length - 1))
+			int lower = Mathf.FloorToInt(t);
+			int upper = Mathf.CeilToInt(t);
+			if (t >= 0f && t <= chain.Length - 1)
 			{
-				float num3 = t - (float)num;
-				if (num3 != 0f)
+				float fraction = t - lower;
+				if (fraction != 0f)
 				{
-					return (1f - num3) * chain[num] + num3 * chain[num2];
+					return (1f - fraction) * chain[lower] + fraction * chain[upper];
 				}
-				return chain[num];
+				return chain[lower];
 			}
 			return 0f;
 		}
@@ -186,19 +174,19 @@ namespace JalmeVex
 			{
 				return result;
 			}
-			float num = source.width / source.height;
-			float num2 = target.width / target.height;
+			float sourceAspect = source.width / source.height;
+			float targetAspect = target.width / target.height;
 			if (fit == ObjectFit.Contain)
 			{
-				if (num > num2)
+				if (sourceAspect > targetAspect)
 				{
 					result.width = target.width;
-					result.height = target.width / num;
+					result.height = target.width / sourceAspect;
 				}
 				else
 				{
 					result.height = target.height;
-					result.width = target.height * num;
+					result.width = target.height * sourceAspect;
 				}
 				result.center = target.center;
 			}
@@ -211,22 +199,22 @@ namespace JalmeVex
 		/// </summary>
 		public static float ContainScale(Rect source, Rect target)
 		{
-			float num = 1f;
+			float scale = 1f;
 			if (source.width == 0f || source.height == 0f || target.width == 0f || target.height == 0f)
 			{
-				return num;
+				return scale;
 			}
-			float num2 = source.width / source.height;
-			float num3 = target.width / target.height;
-			if (num2 > num3)
+			float sourceAspect = source.width / source.height;
+			float targetAspect = target.width / target.height;
+			if (sourceAspect > targetAspect)
 			{
-				num = target.width / source.width;
+				scale = target.width / source.width;
 			}
 			else
 			{
-				num = target.height / source.height;
+				scale = target.height / source.height;
 			}
-			return num;
+			return scale;
 		}
 	}
 }
