@@ -96,7 +96,7 @@ namespace JalmeVex
 				{
 					return 1f;
 				}
-				return 1f * (float)(this.loadedItems + this.failedItems) / (float)this.queuedItems;
+				return 1f * (this.loadedItems + this.failedItems) / this.queuedItems;
 			}
 		}
 
@@ -109,9 +109,7 @@ namespace JalmeVex
 				while (!this.stopFlag)
 				{
 					DataItem dataItem = null;
-					object obj = this.queue;
-					Monitor.Enter(obj);
-					try
+					lock (this.queue)
 					{
 						if (this.queue.Count > 0)
 						{
@@ -119,23 +117,13 @@ namespace JalmeVex
 							this.queue.RemoveAt(0);
 						}
 					}
-					finally
-					{
-						Monitor.Exit(obj);
-					}
 					if (dataItem != null)
 					{
-						object obj2 = this.loading;
-						Monitor.Enter(obj2);
-						try
+						lock (this.loading)
 						{
 							// Items stay in loading after they finish, so the list only grows.
 							this.loading.Add(dataItem);
 							this.LoadItem(dataItem);
-						}
-						finally
-						{
-							Monitor.Exit(obj2);
 						}
 					}
 				}
@@ -179,22 +167,14 @@ namespace JalmeVex
 				{
 					if (dataItem.key == key)
 					{
-						object obj = dataItem;
-						Monitor.Enter(obj);
-						try
+						lock (dataItem)
 						{
 							dataItem.status = DataItemStatus.Unloading;
-						}
-						finally
-						{
-							Monitor.Exit(obj);
 						}
 					}
 				}
 			}
-			object obj2 = this.queue;
-			Monitor.Enter(obj2);
-			try
+			lock (this.queue)
 			{
 				int i = 0;
 				while (i < this.queue.Count)
@@ -213,13 +193,7 @@ namespace JalmeVex
 					i++;
 				}
 			}
-			finally
-			{
-				Monitor.Exit(obj2);
-			}
-			object obj3 = this.processingQueue;
-			Monitor.Enter(obj3);
-			try
+			lock (this.processingQueue)
 			{
 				int j = 0;
 				while (j < this.processingQueue.Count)
@@ -233,10 +207,6 @@ namespace JalmeVex
 					}
 					j++;
 				}
-			}
-			finally
-			{
-				Monitor.Exit(obj3);
 			}
 		}
 
@@ -276,15 +246,15 @@ namespace JalmeVex
 		public void Process(int numItems = 1)
 		{
 			this.stopwatch = Stopwatch.StartNew();
-			List<DataItem> obj = new List<DataItem>();
+			List<DataItem> items = new List<DataItem>();
 			lock (this.processingQueue)
 			{
 				for (int i = 0; i < numItems && i < this.processingQueue.Count; i++)
 				{
-					obj.Add(this.processingQueue[i]);
+					items.Add(this.processingQueue[i]);
 				}
 			}
-			foreach (DataItem dataItem in obj)
+			foreach (DataItem dataItem in items)
 			{
 				lock (this.processingQueue)
 				{
@@ -296,7 +266,7 @@ namespace JalmeVex
 				}
 				// Counted as loaded even when skipped or when processing failed.
 				Interlocked.Increment(ref this.loadedItems);
-				if (this.processingTimeLimit > 0f && (float)this.stopwatch.ElapsedMilliseconds > this.processingTimeLimit)
+				if (this.processingTimeLimit > 0f && this.stopwatch.ElapsedMilliseconds > this.processingTimeLimit)
 				{
 					break;
 				}
