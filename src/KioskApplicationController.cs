@@ -64,7 +64,7 @@ public class KioskApplicationController : MonoBehaviour
     {
 		if (!gameObject.GetComponent<IdleCounter>())
 			gameObject.AddComponent<JalmeVex.IdleCounter>();
-		if (!(bool)gameObject.GetComponent<UnityWindows>())
+		if (!gameObject.GetComponent<UnityWindows>())
 			gameObject.AddComponent<UnityWindows>();
 		Application.runInBackground = true;
 
@@ -90,9 +90,7 @@ public class KioskApplicationController : MonoBehaviour
 
 	IEnumerator LoadIni()
 	{
-		string uri = "";
-
-		uri = "file://"+System.IO.Path.Combine(Application.streamingAssetsPath, "kiosk.ini");
+		string uri = "file://"+System.IO.Path.Combine(Application.streamingAssetsPath, "kiosk.ini");
 		
 		using (UnityWebRequest webRequest = UnityWebRequest.Get(uri))
 		{
@@ -260,16 +258,16 @@ public class KioskApplicationController : MonoBehaviour
 		var active = "";
                 foreach(var language in languages)
                 {
-                    if(language.status != "disabled")
+                    if(language.status != KioskLanguage.DISABLED)
                     {
                         if (language.name == lang)
                         {
-                            language.status = "active";
+                            language.status = KioskLanguage.ACTIVE;
                             active = lang;
                         }
                         else
                         {
-                            language.status = "inactive";
+                            language.status = KioskLanguage.INACTIVE;
                         }
                     }
                 }
@@ -355,7 +353,7 @@ public class KioskApplicationController : MonoBehaviour
 				lang.GetComponentInChildren<Image>().sprite = activeSprite;
 				lang.GetComponentInChildren<Text>().color = activeTextColor;
 			}
-			else if (l.status == "inactive")
+			else if (l.status == KioskLanguage.INACTIVE)
 			{
 				lang.GetComponentInChildren<Image>().sprite = inactiveSprite;
 				lang.GetComponentInChildren<Text>().color = inactiveTextColor;

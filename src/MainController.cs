@@ -98,8 +98,7 @@ public class MainController : MonoBehaviour, KioskApplication
 		Freezer.Freeze("Load");
 
 		// dir contains a path to streaming assets directory
-		string dir = "";
-		dir = "file://" + Application.streamingAssetsPath + "/";
+		string dir = "file://" + Application.streamingAssetsPath + "/";
 
 		// UnityWebRequest is very straightforward method to load any data from files or URL's.
 		// More info here: https://docs.unity3d.com/ScriptReference/Networking.UnityWebRequest.html 
