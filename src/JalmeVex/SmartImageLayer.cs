@@ -26,11 +26,8 @@ namespace JalmeVex
         public int height;
         [XmlAttribute("tile_width")]
         public int tile_width;
-        /// <summary>
-        /// The field name is used as spelled by the code that reads the tile_height attribute.
-        /// </summary>
         [XmlAttribute("tile_height")]
-        public int tlle_height;
+        public int tile_height;
         [XmlAttribute("src")]
         public string src = "";
         [XmlAttribute("extension")]
@@ -183,7 +180,7 @@ public class SmartImageLayer
       string urlPrefix="", DataLoader loader=null)
    {
       SmartImageLayer result = new SmartImageLayer(def.width, def.height, def.lod, 
-         def.tile_width, def.tlle_height);
+         def.tile_width, def.tile_height);
       result.loader = loader;
       // generate a list of all tiles
       var tileDefs = new List<SmartImageTileDefinition>();
@@ -298,7 +295,7 @@ public class SmartImageLayer
          }
          else
          {
-            result = new SmartImageLayer(def.width, def.height, def.lod, def.tile_width, def.tlle_height);
+            result = new SmartImageLayer(def.width, def.height, def.lod, def.tile_width, def.tile_height);
          }
       }
       return result;
@@ -328,13 +325,13 @@ public class SmartImageLayer
          // 1.
          float height = 1.0f * tileHeight / contentHeight;
          float startx = -0.5f;
-         float width = 1.0f;          // percentage of width of image and width of next on single tile
+         float uvHeight = 1.0f;          // part of the tile texture's height shown (less in a partial last row)
          // if the layer contains more than one tile, handle situation where the image is not cleanly divisible
          if (row == rows-1 && rows > 1)
          { 
             // The last row gets the leftover fraction: content 1000 and tiles 256 leave 232/1000.
             height = 1.0f * (contentHeight - tileHeight * (rows - 1)) / contentHeight;
-            width = 1.0f * (contentHeight - (rows - 1)* tileHeight - 1) / tileHeight;
+            uvHeight = 1.0f * (contentHeight - (rows - 1)* tileHeight - 1) / tileHeight;
          }
 
          // Rows are laid out from the top edge at 0.5 downward.
@@ -342,15 +339,15 @@ public class SmartImageLayer
          for (int col = 0; col < cols; col++)
          {
             float nextWidth = 1.0f * tileWidth / contentWidth;
-            float height2 = 1.0f;          // percentage height of remainder if last tile
+            float uvWidth = 1.0f;          // part of the tile texture's width shown (less in a partial last column)
             // if the layer contains more than one tile, handle image that is not cleanly divisible
             if (col == cols - 1 && cols > 1)
             {
                // The last column gets the leftover width fraction, the same way as the last row.
                nextWidth = 1.0f * (contentWidth - tileWidth * (cols - 1)) / contentWidth;
-               height2 = 1.0f * (contentWidth - (cols - 1) * tileWidth - 1) / tileWidth;
+               uvWidth = 1.0f * (contentWidth - (cols - 1) * tileWidth - 1) / tileWidth;
             }
-            var tile = new SmartImageTile(nextWidth, height, height2, width);
+            var tile = new SmartImageTile(nextWidth, height, uvWidth, uvHeight);
             // add it to the hierarchy
             tile.gameObject.transform.SetParent(gameObject.transform, false);
             // move it into its place (center of tile at OffsetX, OffsetY)
