@@ -64,11 +64,11 @@ public class UnityWindows : MonoBehaviour
 	/// </summary>
 	public bool EnumWindowsCallBack(IntPtr hWnd, IntPtr lParam)
 	{
-		int num = 0;
+		int processId = 0;
 		// HandleRef keeps this component alive for the duration of the native call.
-		UnityWindows.GetWindowThreadProcessId(new HandleRef(this, hWnd), out num);
+		UnityWindows.GetWindowThreadProcessId(new HandleRef(this, hWnd), out processId);
 		int id = Process.GetCurrentProcess().Id;
-		if (num == id)
+		if (processId == id)
 		{
 			this.WindowHandle = new HandleRef(this, hWnd);
 			this.WindowHandleFound = true;
