@@ -223,10 +223,10 @@ public class PanoramaController : MonoBehaviour {
 			}
 			yield return new WaitForSeconds(0.05f);
 		}
-		int i0 = _visitedTreasures[_visitedTreasures.Count - 1];
-		Vector3 worldPos = new Vector3(2f * Mathf.PI * _panorama.treasures[i0].uvPos.x, -Mathf.PI * _panorama.treasures[i0].uvPos.y + Mathf.PI / 2f, 1f);
-		Vector3 affinePos = PanoramaUtils.SphericalToAffine(worldPos);
-		Vector2 uiOffset = new Vector2((float)uiCanvas.sizeDelta.x / 2f, (float)uiCanvas.sizeDelta.y / 2f);
+		int treasureId = _visitedTreasures[_visitedTreasures.Count - 1];
+		Vector3 sphericalPos = new Vector3(2f * Mathf.PI * _panorama.treasures[treasureId].uvPos.x, -Mathf.PI * _panorama.treasures[treasureId].uvPos.y + Mathf.PI / 2f, 1f);
+		Vector3 affinePos = PanoramaUtils.SphericalToAffine(sphericalPos);
+		Vector2 uiOffset = new Vector2(uiCanvas.sizeDelta.x / 2f, uiCanvas.sizeDelta.y / 2f);
 		float t = 0;
 		while (_arrowHintRunning)
 		{
